@@ -12,6 +12,8 @@ namespace Updater
         ObservableCollection<string> messages = new ObservableCollection<string>();
         private readonly string oldAppPath = Directory.GetCurrentDirectory();
         private readonly string newAppPath = Directory.GetCurrentDirectory() + "/Updates";
+        // Keeps the pending timer referenced, so the garbage collector cannot collect it before it fires.
+        private Timer timer;
 
         public MainWindow()
         {
@@ -20,8 +22,8 @@ namespace Updater
             // New messages go to index 0, so the list shows the newest first.
             messages.Insert(0, "Centurion updater starting...");
             // Fires once after 3000 ms on a thread-pool thread, giving the main application time
-            // to exit before its files are overwritten. The local reference is the only one held.
-            Timer t = new Timer(new TimerCallback(StartUpdating), null, 3000, Timeout.Infinite);
+            // to exit before its files are overwritten.
+            timer = new Timer(new TimerCallback(StartUpdating), null, 3000, Timeout.Infinite);
             messages.Insert(0, "Waiting for Centurion to close...");
         }
 
@@ -73,7 +75,7 @@ namespace Updater
             // This runs even when copying failed, so the application is restarted either way.
             messages.Insert(0, "Centurion updated!");
             // Delays exit by 1000 ms so the final messages can appear.
-            Timer t = new Timer(new TimerCallback(ExitApp), null, 1000, Timeout.Infinite);
+            timer = new Timer(new TimerCallback(ExitApp), null, 1000, Timeout.Infinite);
             Process.Start(Directory.GetCurrentDirectory() +"/Centurion v1.0.exe");
             messages.Insert(0, "Closing Updater...");
         }
