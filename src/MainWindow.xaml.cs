@@ -70,9 +70,10 @@ namespace Updater
             catch (Exception e)
             {
                 messages.Insert(0, "File replacement failed: "+e.Message);
+                // Hands the failure on to HandleUpdate, so no success is reported and nothing is restarted.
+                throw;
             }
 
-            // This runs even when copying failed, so the application is restarted either way.
             messages.Insert(0, "Centurion updated!");
             // Delays exit by 1000 ms so the final messages can appear.
             timer = new Timer(new TimerCallback(ExitApp), null, 1000, Timeout.Infinite);
